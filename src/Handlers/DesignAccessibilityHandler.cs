@@ -104,7 +104,7 @@ public sealed class DesignAccessibilityHandler : MonoBehaviour
 
     private bool CanSpeak()
     {
-        return _tabs.CanSpeak(LobbyV2Manager.Mode.DesignSelection);
+        return _tabs.CanSpeak(LobbyV2Manager.Mode.Design);
     }
 
     private string PointText(CheckableButton point)

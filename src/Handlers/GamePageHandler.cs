@@ -69,7 +69,7 @@ public sealed class GamePageHandler : IDisposable
 
     public void Dispose()
     {
-        _harmony.UnpatchSelf();
+        _harmony.UnpatchAll(_harmony.Id);
         foreach (var observer in new List<PanelLifecycleHandler>(_observers))
             if (observer != null) { observer.Unbind(); UnityEngine.Object.Destroy(observer); }
         _observers.Clear();

@@ -37,7 +37,7 @@ namespace RhythmAnimalCafeAccess.Handlers
                 if (available != null) available(scene);
             }
         }
-        public void RecordObject(string trigger, UnityEngine.Component component, string state, bool announce, string spokenIdentifier = null)
+        public void RecordObject(string trigger, UnityEngine.Component component, string state, bool announce = false, string spokenIdentifier = null)
         {
             if (component == null)
             {

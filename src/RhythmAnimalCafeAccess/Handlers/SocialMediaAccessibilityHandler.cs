@@ -20,7 +20,7 @@ public sealed class SocialMediaAccessibilityHandler : MonoBehaviour
     private bool _ready;
     private bool _pageAnnounced;
 
-    internal bool CanSpeak => _ready && _tabs!.CanSpeak(LobbyV2Manager.Mode.SOCIAL_MEDIA);
+    internal bool CanSpeak => _ready && _tabs!.CanSpeak(LobbyV2Manager.Mode.Info);
 
     public void Initialize(LobbyTabsAccessibilityHandler tabs, SocialMediaPanel panel)
     {
