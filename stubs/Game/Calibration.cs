@@ -34,15 +34,14 @@ namespace Panels.Calibration
     }
 
     // Each sample invokes onCalibrate; the last one first marks the run successful, then invokes onCalibrateSuccess.
-    public class CalibrationController : MonoBehaviour, ICalibrationController
+    public abstract class CalibrationSampler : MonoBehaviour, ICalibrationController
     {
         public UnityEvent<int> onCalibrate = new UnityEvent<int>();
         public UnityEvent<int> onCalibrateSuccess = new UnityEvent<int>();
         public bool IsCalibrating { get; set; }
         public bool LastCalibrationSuccessful { get; set; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public Task CalibrateAsync()
+        protected Task BeginCalibration()
         {
             IsCalibrating = true;
             LastCalibrationSuccessful = false;
@@ -59,29 +58,16 @@ namespace Panels.Calibration
         }
     }
 
-    public class BeatCalibrationController : MonoBehaviour, ICalibrationController
+    public class CalibrationController : CalibrationSampler
     {
-        public UnityEvent<int> onCalibrate = new UnityEvent<int>();
-        public UnityEvent<int> onCalibrateSuccess = new UnityEvent<int>();
-        public bool IsCalibrating { get; set; }
-        public bool LastCalibrationSuccessful { get; set; }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Task CalibrateAsync()
-        {
-            IsCalibrating = true;
-            LastCalibrationSuccessful = false;
-            return Task.CompletedTask;
-        }
+        public Task CalibrateAsync() => BeginCalibration();
+    }
 
-        public void Sample(int offset, bool last)
-        {
-            if (last) LastCalibrationSuccessful = true;
-            onCalibrate.Invoke(offset);
-            if (!last) return;
-            IsCalibrating = false;
-            onCalibrateSuccess.Invoke(offset);
-        }
+    public class BeatCalibrationController : CalibrationSampler
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Task CalibrateAsync() => BeginCalibration();
     }
 
     public class CalibrationResult : MonoBehaviour
