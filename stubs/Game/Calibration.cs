@@ -90,6 +90,18 @@ namespace Panels.Calibration
     {
         public Transform iconsParent;
         public Sprite fillIcon;
+
+        // A persistent-call target of the controllers' onCalibrate: each sample fills the next dot.
+        public void FillNextIcon()
+        {
+            foreach (Transform child in iconsParent)
+            {
+                var icon = child.GetComponent<Image>();
+                if (icon.sprite == fillIcon) continue;
+                icon.sprite = fillIcon;
+                return;
+            }
+        }
     }
 
     public class CalibrationFloatingText : MonoBehaviour

@@ -21,8 +21,9 @@ namespace Panels
         private UISlider musicVolumeSlider;
         private UISlider soundVolumeSlider;
 
+        // The offset slider writes its value into the offset text.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Start() { }
+        public void Start() => offsetSlider.onValueChanged.AddListener(value => sliderValueText.text = value + "ms");
     }
 
     public class LobbyPopup : MonoBehaviour

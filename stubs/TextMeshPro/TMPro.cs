@@ -1,4 +1,5 @@
 // Stand-in for TextMeshPro (TMP_Text, TextMeshProUGUI, TMP_Dropdown, TMP_InputField): text holders whose text setter and dropdown item creation the plugin patches.
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -27,9 +28,15 @@ public class TMP_Dropdown : Selectable
         public Toggle toggle { get; set; }
     }
 
+    public class OptionData
+    {
+        public string text { get; set; }
+    }
+
     int m_Value;
 
     public TMP_Text captionText { get; set; }
+    public List<OptionData> options { get; set; } = new List<OptionData>();
     public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
     public int value
@@ -39,6 +46,8 @@ public class TMP_Dropdown : Selectable
         {
             if (value == m_Value) return;
             m_Value = value;
+            // The caption shows the chosen option before the change is raised.
+            if (value < options.Count) captionText.text = options[value].text;
             onValueChanged.Invoke(value);
         }
     }

@@ -80,13 +80,14 @@ public class PanelJobsTests
         var ct = Add<CalibrationTimesCounter>(p, "Counter");
         ct.iconsParent = ct.transform;
         ct.fillIcon = new Sprite("Fill");
-        var icons = new[] { Add<Image>(ct, "1"), Add<Image>(ct, "2") };
+        for (var i = 1; i <= 4; i++) Add<Image>(ct, i.ToString());
         var tips = Add<CalibrationTipsText>(p, "Tips");
         tips.tipsText = Text(tips, "Text", "Tap on the beat");
         var cc = c.calibrationController = Add<CalibrationController>(p, "Controller");
         var ft = Add<CalibrationFloatingText>(p, "Floating");
         ft.text = Text(ft, "Text", "");
         cc.onCalibrate.AddPersistentCall(ft, "OnCalibrate");
+        cc.onCalibrate.AddPersistentCall(ct, "FillNextIcon");
         c.cancelInputActionRef = InputActionReference.Create(new InputAction("Cancel", InputActionType.Button, "<Keyboard>/escape"));
         Load(r);
         Says(h, () =>
@@ -102,14 +103,12 @@ public class PanelJobsTests
             cc.CalibrateAsync();
             MMSingleton<LobbyV2InputDeviceManager>.Current.CurrentDevice = LobbyV2InputDeviceManager.InputDevice.Controller;
             tips.HandledDeviceChanged();
-            icons[0].sprite = ct.fillIcon;
             cc.Sample(12, false);
-            icons[1].sprite = ct.fillIcon;
             cc.Sample(20, true);
             Select(c.finishButton);
             c.result.Show();
         }, "Calibration", "Tap along", "Skip", "Next", "Cancel", "Tap on the beat, Escape, Cancel", "Tap on the beat, Cancel",
-            "12ms, 1 of 2", "20ms, 2 of 2, Waiting", "Finish", "Offset 20ms, Finish");
+            "12ms, 1 of 4", "20ms, 2 of 4, Waiting", "Finish", "Offset 20ms, Finish");
     }
 
     [Fact]
@@ -129,11 +128,16 @@ public class PanelJobsTests
         Transform display = Sec("Display", "Id_Display"), sound = Sec("Sound", "Id_Sound"), play = Sec("Gameplay", "Id_Gameplay");
         var dd = Item<TMP_Dropdown>(display, "Quality");
         dd.captionText = Text(dd, "Caption", "High");
+        dd.options.Add(new TMP_Dropdown.OptionData { text = "High" });
+        dd.options.Add(new TMP_Dropdown.OptionData { text = "Low" });
         var music = Item<UISlider>(sound, "Music");
         music.value = 0.5f;
         var vib = Item<Toggle>(play, "Vibration");
         var t = Traverse.Create(s);
-        t.Field("offsetSlider").SetValue(Item<Slider>(play, "Offset"));
+        var offset = Item<Slider>(play, "Offset");
+        offset.minValue = -100;
+        offset.maxValue = 100;
+        t.Field("offsetSlider").SetValue(offset);
         t.Field("musicVolumeSlider").SetValue(music);
         t.Field("soundVolumeSlider").SetValue(Add<UISlider>(p, "Effects"));
         t.Field("sliderValueText").SetValue(Text(p, "Offset Text", "+10ms"));
@@ -145,15 +149,17 @@ public class PanelJobsTests
         {
             p.OpenAsync();
             Select(dd);
+            dd.value = 1;
             Select(dd.AddItem("Low", false).toggle);
             Select(vib);
             vib.isOn = true;
-            Select(t.Field("offsetSlider").GetValue<Slider>());
+            Select(offset);
+            offset.value = 15;
             Select(music);
             Select(reset);
             Select(f.closeButton);
-        }, "Settings", "Display, Quality, High", "Low, not checked", "Gameplay, Vibration, not checked", "Vibration, checked",
-            "Offset, +10ms", $"Sound, Music, {0.5:P1}, Hold Shift for small steps", "Reset", "Close");
+        }, "Settings", "Display, Quality, High", "Quality, Low", "Low, not checked", "Gameplay, Vibration, not checked", "Vibration, checked",
+            "Offset, +10ms", "Offset, 15ms", $"Sound, Music, {0.5:P1}, Hold Shift for small steps", "Reset", "Close");
     }
 
     [Fact]
