@@ -134,6 +134,7 @@ namespace RhythmAnimalCafeAccess.Handlers
 			{
 				observer.Unbind();
 				UnityEngine.Object.Destroy(observer);
+				UnityEngine.Object.Destroy(native);
 				return null;
 			}
 			_calibrations.Add(observer);
