@@ -121,8 +121,7 @@ namespace RhythmAnimalCafeAccess.Handlers
             }
             if (source == null || source.text == null) { UiText.Missing(component, "CalibrationFloatingText"); return false; }
             ICalibrationController controller = (ICalibrationController)component;
-            CalibrationFloatingText sourceText = source;
-            UnityAction<int> sampled = delegate { SampleAccepted(component, controller, sourceText); };
+            UnityAction<int> sampled = delegate { SampleAccepted(component, controller, source); };
             UnityAction<int> succeeded = delegate { Succeeded(component, controller); };
             sampleEvent.AddListener(sampled);
             successEvent.AddListener(succeeded);

@@ -1,6 +1,5 @@
 using RhythmAnimalCafeAccess.Core;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace RhythmAnimalCafeAccess.Handlers
 {
@@ -13,7 +12,7 @@ namespace RhythmAnimalCafeAccess.Handlers
         {
             _owner = owner; _manager = manager; _director = manager.panelDirector;
             if (_director == null || _director.onPlayComplete == null) { UiText.Missing(manager, "Opening director/completion event"); return; }
-            _director.onPlayComplete.AddListener(new UnityAction(TitleDisplayed));
+            _director.onPlayComplete.AddListener(TitleDisplayed);
         }
         public void Unbind()
         {

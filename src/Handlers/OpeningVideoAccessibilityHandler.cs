@@ -1,4 +1,3 @@
-using System;
 using RhythmAnimalCafeAccess.Core;
 using UnityEngine;
 using UnityEngine.Video;
@@ -17,7 +16,7 @@ namespace RhythmAnimalCafeAccess.Handlers
         {
             _owner = owner;
             _player = player;
-            var frames = new Int64[OpeningNarrationCatalog.Cues.Count];
+            var frames = new long[OpeningNarrationCatalog.Cues.Count];
             for (int i = 0; i < frames.Length; i++) frames[i] = OpeningNarrationCatalog.Cues[i].Frame;
             _cursor = new NarrationFrameCursor(frames);
             _originalFrameEvents = player.sendFrameReadyEvents;
@@ -40,7 +39,7 @@ namespace RhythmAnimalCafeAccess.Handlers
             DebugLogger.Info("[OpeningDescription] Native frame listener detached.");
         }
 
-        private void FrameReady(VideoPlayer player, Int64 frame)
+        private void FrameReady(VideoPlayer player, long frame)
         {
             if (!_bound || !_owner.IsActive || player != _player) return;
             var index = _cursor.Advance(frame);

@@ -417,7 +417,7 @@ namespace RhythmAnimalCafeAccess.Handlers
 			if (panel == null || frame == null) { UiText.Missing(popup, "LobbyPanel/LobbyDefaultPanel"); return; }
 			NativePanelHandler native = RegisterPanel(panel,
 				() => frame.titleTextComponent == null ? MissingTitle(frame)
-					: ((TMP_Text)frame.titleTextComponent).text,
+					: frame.titleTextComponent.text,
 				() => UiText.Read(popup.contentTextComponent));
 			ObserveButton(popup.confirmButton, native);
 			ObserveButton(popup.cancelButton, native);

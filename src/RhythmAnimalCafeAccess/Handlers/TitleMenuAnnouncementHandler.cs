@@ -18,7 +18,7 @@ public sealed class TitleMenuAnnouncementHandler : MonoBehaviour
     public void Initialize(TitleScreenMenuButtonGroup menu, UiAccessibilityHandler owner)
     {
         _owner = owner;
-        var root = ((Component)menu).transform.parent;
+        var root = menu.transform.parent;
         if (root == null)
         {
             UiText.Missing(menu, "UI Root");
