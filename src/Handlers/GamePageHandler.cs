@@ -10,7 +10,7 @@ namespace RhythmAnimalCafeAccess.Handlers;
 public sealed class GamePageHandler : IDisposable
 {
     private readonly PageLifecycleHandler _pages;
-    private readonly Harmony _harmony = new Harmony("rhythmanimalcafe.accessibility");
+    private readonly Harmony _harmony = new Harmony(Main.PluginId);
     private readonly HashSet<PanelLifecycleHandler> _observers = new HashSet<PanelLifecycleHandler>();
     internal static GamePageHandler Current { get; private set; }
 
