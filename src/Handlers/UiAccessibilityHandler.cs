@@ -612,20 +612,20 @@ namespace RhythmAnimalCafeAccess.Handlers
 			}
 			foreach (NativePanelHandler panel in new List<NativePanelHandler>(_panels))
 				if (panel != null) UnityEngine.Object.Destroy(panel);
-			foreach (TitleCompletionHandler eventHandler in new List<TitleCompletionHandler>(_titles))
+			foreach (TitleCompletionHandler title in new List<TitleCompletionHandler>(_titles))
 			{
-				if (eventHandler != null)
+				if (title != null)
 				{
-					eventHandler.Unbind();
-					UnityEngine.Object.Destroy(eventHandler);
+					title.Unbind();
+					UnityEngine.Object.Destroy(title);
 				}
 			}
-			foreach (CafeAccessibilityHandler phase in new List<CafeAccessibilityHandler>(_cafes))
+			foreach (CafeAccessibilityHandler cafe in new List<CafeAccessibilityHandler>(_cafes))
 			{
-				if (phase != null)
+				if (cafe != null)
 				{
-					phase.Unbind();
-					UnityEngine.Object.Destroy(phase);
+					cafe.Unbind();
+					UnityEngine.Object.Destroy(cafe);
 				}
 			}
 			_cafes.Clear();
